@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Interpolates linearly between the nearest data points below and above x.
+/// </summary>
+public class PiecewiseLinearFunction {
+    public Dictionary<float, float> DataPoints;
+
+    public float Evaluate(float x) {
+        // Relies on the dictionary's enumeration order matching ascending x. An x below every key
+        // makes Last throw.
+        KeyValuePair<float, float> maxBelow = DataPoints.Last(dp => dp.Key <= x);
+        KeyValuePair<float, float> minAbove =
+            DataPoints.FirstOr(dp => dp.Key > x, () => {
+                var last = DataPoints.Last();
+                return new KeyValuePair<float, float>(last.Key * 2, DataPoints.Last().Value);
+            });
+
+        return maxBelow.Value + (x - maxBelow.Key) / (minAbove.Key - maxBelow.Key) * (minAbove.Value - maxBelow.Value);
+    }
+
+    public static PiecewiseLinearFunction FromJSONArray(JSONObject json) {
+        List<JSONObject> jsonValues = json.list;
+        List<KeyValuePair<float, float>> dataPointValues = jsonValues.Select(FromJSON)
+                                                                     .ToList();
+
+        // At least one point is required so Evaluate has a lower neighbour.
+        if(dataPointValues.Count() == 0) {
+            throw new System.SystemException("No values found");
+        }
+
+        PiecewiseLinearFunction piecewiseLinearFunction = new PiecewiseLinearFunction();
+        // Points with repeated x values make ToDictionary throw.
+        piecewiseLinearFunction.DataPoints = dataPointValues.ToDictionary(kv => kv.Key, kv => kv.Value);
+
+        return piecewiseLinearFunction;
+    }
+
+    public static KeyValuePair<float, float> FromJSON(JSONObject json) {
+        return new KeyValuePair<float, float>(
+            JSONExtracting.asFloat(json, "x", JSONExtracting.toError<float>(json, string.Empty)),
+            JSONExtracting.asFloat(json, "y", JSONExtracting.toError<float>(json, string.Empty)));
+    }
+}

@@ -292,19 +292,19 @@ public class GameService: IInitializable {
     }
 
     /// <summary>
-    /// The price is added to the currency as passed, the spend event fires, then the action runs.
+    /// The price is taken from the currency, the spend event fires, then the action runs.
     /// Always returns true.
     /// </summary>
     private bool buyWith(BigDoubleReactiveProperty currency, BigDouble price, CurrencyType ct, string reason,
                          Action a) {
-        currency.Value += price;
+        currency.Value -= price;
         Spend.OnNext(new FundsSpent(price, ct, reason));
         a();
         return true;
     }
 
     private bool buyWith(LongReactiveProperty currency, long price, CurrencyType ct, string reason, Action a) {
-        currency.Value += price;
+        currency.Value -= price;
         Spend.OnNext(new FundsSpent(price, ct, reason));
         a();
         return true;
@@ -351,8 +351,8 @@ public class GameService: IInitializable {
 
     public static double RandomDouble(double min, double max) {
         lock(syncLockDouble) {
-            // Returns a value in 0 up to max - min; min is not added.
-            return (randomDouble.NextDouble()) * (max - min);
+            // Returns a value in [min, max).
+            return min + (randomDouble.NextDouble()) * (max - min);
         }
     }
 }

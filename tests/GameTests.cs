@@ -98,6 +98,34 @@ public class GameServiceTests {
         game.AddFundsBufferedLikes(5, "no stage is active");
         Assert.Equal("0", game.Player.LifetimeLikes.Value.ToString());
     }
+
+    [Fact]
+    public void BuyingTakesThePrice() {
+        GameService game = Scene.NewContainer().Resolve<GameService>();
+        game.Player.Coins.Value = 100;
+        game.Player.Gems.Value = 10;
+        FundsSpent spent = null;
+        game.Spend.Subscribe(s => spent = s);
+        bool bought = false;
+
+        Assert.True(game.BuyWithGold(30, "hat", () => bought = true));
+        Assert.True(bought);
+        Assert.Equal("70", game.Player.Coins.Value.ToString());
+        Assert.Equal(new Dictionary<string, string> { { "Amount", "30" }, { "Currency", "Coin" }, { "SpendType", "hat" } },
+            spent.asDictionary());
+
+        game.BuyWithGems(4, "boost", () => { });
+        Assert.Equal(6, game.Player.Gems.Value);
+    }
+
+    [Fact]
+    public void RandomHelpersStayInRange() {
+        for(int i = 0; i < 1000; i++) {
+            double d = GameService.RandomDouble(10, 12);
+            Assert.True(d >= 10 && d < 12);
+            Assert.InRange(GameService.RandomNumber(1, 3), 1, 2);
+        }
+    }
 }
 
 public class BigDoubleTests {

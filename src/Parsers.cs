@@ -25,8 +25,12 @@ public static class AgentEconomyParser {
         return (int) entry.asFloat("slot", entry.toError<float>("An economy entry has no slot"));
     }
 
+    static JSONObject economy;
+
     internal static JSONObject Section(string name) {
-        JSONObject economy = new JSONObject(Resources.Load<TextAsset>("Economy").text);
+        if(economy == null) {
+            economy = new JSONObject(Resources.Load<TextAsset>("Economy").text);
+        }
         return economy.GetField(name) ?? economy.toError<JSONObject>("The economy has no " + name)();
     }
 }

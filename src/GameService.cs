@@ -293,10 +293,13 @@ public class GameService: IInitializable {
 
     /// <summary>
     /// The price is taken from the currency, the spend event fires, then the action runs.
-    /// Always returns true.
+    /// Returns false, and buys nothing, when the currency holds less than the price.
     /// </summary>
     private bool buyWith(BigDoubleReactiveProperty currency, BigDouble price, CurrencyType ct, string reason,
                          Action a) {
+        if(currency.Value < price) {
+            return false;
+        }
         currency.Value -= price;
         Spend.OnNext(new FundsSpent(price, ct, reason));
         a();
@@ -304,6 +307,9 @@ public class GameService: IInitializable {
     }
 
     private bool buyWith(LongReactiveProperty currency, long price, CurrencyType ct, string reason, Action a) {
+        if(currency.Value < price) {
+            return false;
+        }
         currency.Value -= price;
         Spend.OnNext(new FundsSpent(price, ct, reason));
         a();

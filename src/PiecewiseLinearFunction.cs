@@ -8,13 +8,14 @@ public class PiecewiseLinearFunction {
     public Dictionary<float, float> DataPoints;
 
     public float Evaluate(float x) {
-        // Relies on the dictionary's enumeration order matching ascending x. An x below every key
-        // makes Last throw.
-        KeyValuePair<float, float> maxBelow = DataPoints.Last(dp => dp.Key <= x);
+        // Relies on the dictionary's enumeration order matching ascending x. Below the first key and
+        // past the last one, the value stays at that point's.
+        KeyValuePair<float, float> maxBelow = DataPoints.Reverse().FirstOr(dp => dp.Key <= x,
+            () => new KeyValuePair<float, float>(x, DataPoints.First().Value));
         KeyValuePair<float, float> minAbove =
             DataPoints.FirstOr(dp => dp.Key > x, () => {
                 var last = DataPoints.Last();
-                return new KeyValuePair<float, float>(last.Key * 2, DataPoints.Last().Value);
+                return new KeyValuePair<float, float>(float.MaxValue, last.Value);
             });
 
         return maxBelow.Value + (x - maxBelow.Key) / (minAbove.Key - maxBelow.Key) * (minAbove.Value - maxBelow.Value);
@@ -25,7 +26,7 @@ public class PiecewiseLinearFunction {
         List<KeyValuePair<float, float>> dataPointValues = jsonValues.Select(FromJSON)
                                                                      .ToList();
 
-        // At least one point is required so Evaluate has a lower neighbour.
+        // At least one point is required so Evaluate has a value to return.
         if(dataPointValues.Count() == 0) {
             throw new System.SystemException("No values found");
         }

@@ -116,6 +116,14 @@ public class GameServiceTests {
 
         game.BuyWithGems(4, "boost", () => { });
         Assert.Equal(6, game.Player.Gems.Value);
+
+        bought = false;
+        Assert.False(game.BuyWithGold(71, "coat", () => bought = true));
+        Assert.False(game.BuyWithGems(7, "shield", () => bought = true));
+        Assert.False(bought);
+        Assert.Equal("70", game.Player.Coins.Value.ToString());
+        Assert.Equal(6, game.Player.Gems.Value);
+        Assert.Equal("boost", spent.SpendType);
     }
 
     [Fact]
@@ -153,6 +161,7 @@ public class PiecewiseLinearFunctionTests {
 
         Assert.Equal(10f, f.Evaluate(5));
         Assert.Equal(20f, f.Evaluate(15));
+        Assert.Equal(0f, f.Evaluate(-5));
         Assert.Throws<SystemException>(() => PiecewiseLinearFunction.FromJSONArray(new JSONObject("[]")));
         Assert.Throws<SystemException>(() => PiecewiseLinearFunction.FromJSONArray(new JSONObject("[{\"x\": 1}]")));
     }

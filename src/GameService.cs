@@ -106,7 +106,7 @@ public class GameService: IInitializable {
         // unlocked three times and once give 2.
         MostAgentsUnlocked = EconomyRunners.Values
                                            .Select(r => r.myState.UnlockedTimes
-                                                         .Select(e => (int) Math.Min(1, e)))
+                                                         .Select(e => Math.Min(1, e)))
                                            .CombineLatest((a, b) => a + b).ToReadOnlyReactiveProperty()
                            ;
 
@@ -115,7 +115,7 @@ public class GameService: IInitializable {
         EarnedFollowersFromLikes = Player.PrestigeLikes.Select(pl => calculateNewPrestigePoints(pl))
                                          .ToReactiveProperty();
         // One boss every 20 levels: levels 1 to 20 give 0, level 21 gives 1, level 41 gives 2.
-        DefeatedBosses = Player.Level.LevelNumber.Select(l => Convert.ToInt32((l - 1) / 20))
+        DefeatedBosses = Player.Level.LevelNumber.Select(l => (l - 1) / 20)
                                .ToReactiveProperty();
         EarnedFollowersFromBosses = DefeatedBosses.Select(calculateFollowerBonusFromBossesWon)
                                                   .ToReactiveProperty();
@@ -129,8 +129,7 @@ public class GameService: IInitializable {
         // read when earnings or tapping change, so a follower change alone does not emit.
         Viewers = TotalEarningsPerSecond.Select(e => BigDouble.Max(3, e * 5))
                                         .CombineLatest(tapping.TappingIntensity,
-                                            (v, t) => (BigDouble) (long) Player.Followers.Value + v +
-                                                      (BigDouble) (double) (t * 2f) * v)
+                                            (v, t) => Player.Followers.Value + v + t * 2f * v)
                                         .ToReactiveProperty();
     }
 
@@ -358,7 +357,7 @@ public class GameService: IInitializable {
     public static double RandomDouble(double min, double max) {
         lock(syncLockDouble) {
             // Returns a value in [min, max).
-            return min + (randomDouble.NextDouble()) * (max - min);
+            return min + randomDouble.NextDouble() * (max - min);
         }
     }
 }

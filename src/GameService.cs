@@ -187,10 +187,9 @@ public class GameService: IInitializable {
     }
 
     private BigDouble calculateProfits(long secsAway, long secsAwayWithCoStar) {
-        BigDouble profits = new BigDouble(0);
         // Earnings are divided by the skill multiplier, which is taken as at least 1, so idle
         // income excludes the live skill boost.
-        profits = TotalEarningsPerSecond.Value * secsAway / Math.Max(1.0f, skillRunner.SkillLPSMultiplier.Value);
+        BigDouble profits = TotalEarningsPerSecond.Value * secsAway / Math.Max(1.0f, skillRunner.SkillLPSMultiplier.Value);
 
         // The co-star bonus applies only when the co-star timer is no longer running; it adds the
         // multiplier minus one (at least 1) times base rate for the seconds spent with the
@@ -199,8 +198,7 @@ public class GameService: IInitializable {
             BigDouble timeMultiplier = TotalEarningsPerSecond.Value *
                                        Math.Max(1.0f, settings.CoStarActiveMultiplier - 1.0f) /
                                        Math.Max(1.0f, skillRunner.SkillLPSMultiplier.Value);
-            BigDouble coStarProfits = timeMultiplier * secsAwayWithCoStar;
-            profits += coStarProfits;
+            profits += timeMultiplier * secsAwayWithCoStar;
         }
 
         return profits;

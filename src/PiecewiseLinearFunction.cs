@@ -13,18 +13,15 @@ public class PiecewiseLinearFunction {
         KeyValuePair<float, float> maxBelow = DataPoints.Reverse().FirstOr(dp => dp.Key <= x,
             () => new KeyValuePair<float, float>(x, DataPoints.First().Value));
         KeyValuePair<float, float> minAbove =
-            DataPoints.FirstOr(dp => dp.Key > x, () => {
-                var last = DataPoints.Last();
-                return new KeyValuePair<float, float>(float.MaxValue, last.Value);
-            });
+            DataPoints.FirstOr(dp => dp.Key > x,
+                () => new KeyValuePair<float, float>(float.MaxValue, DataPoints.Last().Value));
 
         return maxBelow.Value + (x - maxBelow.Key) / (minAbove.Key - maxBelow.Key) * (minAbove.Value - maxBelow.Value);
     }
 
     public static PiecewiseLinearFunction FromJSONArray(JSONObject json) {
-        List<JSONObject> jsonValues = json.list;
-        List<KeyValuePair<float, float>> dataPointValues = jsonValues.Select(FromJSON)
-                                                                     .ToList();
+        List<KeyValuePair<float, float>> dataPointValues = json.list.Select(FromJSON)
+                                                                   .ToList();
 
         // At least one point is required so Evaluate has a value to return.
         if(dataPointValues.Count() == 0) {

@@ -195,10 +195,10 @@ public class GameService: IInitializable {
         // multiplier minus one (at least 1) times base rate for the seconds spent with the
         // co-star.
         if(secsAwayWithCoStar > 0 && Player.CoStarTimer.Value < Mathf.Epsilon) {
-            BigDouble timeMultiplier = TotalEarningsPerSecond.Value *
-                                       Math.Max(1.0f, settings.CoStarActiveMultiplier - 1.0f) /
-                                       Math.Max(1.0f, skillRunner.SkillLPSMultiplier.Value);
-            profits += timeMultiplier * secsAwayWithCoStar;
+            BigDouble coStarEarningsPerSecond = TotalEarningsPerSecond.Value *
+                                                Math.Max(1.0f, settings.CoStarActiveMultiplier - 1.0f) /
+                                                Math.Max(1.0f, skillRunner.SkillLPSMultiplier.Value);
+            profits += coStarEarningsPerSecond * secsAwayWithCoStar;
         }
 
         return profits;

@@ -97,8 +97,7 @@ public class GameService: IInitializable {
         // emitted once, and with no slots the property stays at its default.
         TotalEarningsPerSecond = EconomyRunners.Values
                                                .Select(r => r.EarningsPerSecond.AsObservable())
-                                               .CombineLatest((a, b) => a + b).ToReactiveProperty()
-                               ;
+                                               .CombineLatest((a, b) => a + b).ToReactiveProperty();
         UnlockedAgents = EconomyRunners.Values
                                        .Select(r => r.myState.Active.Select(a => a ? 1 : 0))
                                        .CombineLatest((a, b) => a + b).ToReactiveProperty();
@@ -107,8 +106,7 @@ public class GameService: IInitializable {
         MostAgentsUnlocked = EconomyRunners.Values
                                            .Select(r => r.myState.UnlockedTimes
                                                          .Select(e => Math.Min(1, e)))
-                                           .CombineLatest((a, b) => a + b).ToReadOnlyReactiveProperty()
-                           ;
+                                           .CombineLatest((a, b) => a + b).ToReadOnlyReactiveProperty();
 
         TotalLikesWhileAway = coStarRunner.LastSecsAwayWithCoStar.Select(s => calculateIdleProfits((long) s))
                                           .ToReactiveProperty();
@@ -120,8 +118,7 @@ public class GameService: IInitializable {
         EarnedFollowersFromBosses = DefeatedBosses.Select(calculateFollowerBonusFromBossesWon)
                                                   .ToReactiveProperty();
         TotalEarnedFollowers =
-            EarnedFollowersFromLikes.CombineLatest(EarnedFollowersFromBosses, (fl, fb) => fl + fb).ToReactiveProperty()
-            ;
+            EarnedFollowersFromLikes.CombineLatest(EarnedFollowersFromBosses, (fl, fb) => fl + fb).ToReactiveProperty();
 
         // Viewers never fall below 3 from earnings (five times earnings per second), plus
         // followers, plus a tapping bonus of twice the intensity times that base. Example:
